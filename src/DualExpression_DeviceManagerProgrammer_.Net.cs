@@ -836,6 +836,7 @@ namespace Managed_midi_0
             if (ComboBox_BinFiles.SelectedIndex >= 0)
             {
                 File_To_Burn = ComboBox_BinFiles.SelectedItem.ToString();
+                Binfile_source = "online";
                 FileToBurn.Text = File_To_Burn;
 
                 Requested_Data = RD.midimessage.Get_User_Cal_Data;
@@ -1554,6 +1555,7 @@ namespace Managed_midi_0
                 if (Request_ErrorCounter < 20)
                 {
                   Requested_Data = RD.midimessage.Get_UID;
+                  Timer_Request_Data.IsEnabled = true;
                 }
                 else
                 {
