@@ -255,6 +255,7 @@ namespace Managed_midi_0
              USB_Connected = MIDI_CONNECTED;
              USB_Message_displayed = false;
 
+            ComboBox1.Items.Clear();
             ComboBox1.Items.Add("PRILARIX DUAL EXPRESSION");
 
             if(ComboBox1.Items.Count > 0)
@@ -427,6 +428,10 @@ namespace Managed_midi_0
                 if (USB_Connected)
                 {
                     USB_Connected = MIDI_NOT_CONNECTED;  // Flag for USB Connection
+                    if (output != null)
+                        output.Dispose();
+                    if (input != null)
+                        input.Dispose();
                     output = null;
                     input = null;
 
@@ -697,6 +702,7 @@ namespace Managed_midi_0
                     Reflash.AutoplayDisabled = false;
                     key.SetValue("DisableAutoplay", 0);
                 }
+                key.Close();
                 ReconnectMsgWindow.Show();
                 Reflash.Wait_for_Restart = true;
             }
@@ -970,7 +976,7 @@ namespace Managed_midi_0
         FileInfo fileToTestSize = new FileInfo(tempFolder + "firmware.bin");
 
         wc.DownloadFileCompleted -= FileDownloadComplete;
-        if (fileToTestSize.Length < 100)
+        if (e.Error != null || fileToTestSize.Length < 100)
         {
             MessageBox.Show("Error - No File Found on Website. Please update Map file");
             Reflash.Started = false;
@@ -1007,14 +1013,13 @@ namespace Managed_midi_0
                         switch (MessageBox.Show("Factory Calibration Error", "Factory Calibration Values not Valid or 0. Do you want to continue", MessageBoxButton.YesNoCancel))
                         {
                         case MessageBoxResult.Cancel:
-                            break;
+                            return;
                         case MessageBoxResult.No:
-                            break;
+                            return;
                         case MessageBoxResult.Yes:
-                                return;
+                                break;
                         }
                     }
-                    else
                     { 
                         switch (MessageBox.Show("Do you want to update the firmware?", "The selected firmware version will be flashed to your device.", MessageBoxButton.YesNoCancel))
                         {
@@ -1039,6 +1044,7 @@ namespace Managed_midi_0
                                         Reflash.AutoplayDisabled = false;
                                         key.SetValue("DisableAutoplay", 1);
                                     }
+                                    key.Close();
 
                                     Btn_ReflashNow.Content = "Wait..1";
                                     Reflash.Timeout_Delay = 0;
