@@ -262,7 +262,7 @@ namespace Managed_midi_0
               ComboBox1.SelectedIndex = 0;
 
             Timer_Text_Update.IsEnabled = false;
-            MID_Message.TabOpen = 0;                                        
+            MID_Message.TabOpen = Tab_Selected.Reflash;                                        
 
             // subscribes to the connection - creates a new thread that the hardware commincates through
             input.MessageReceived += (obj, e) => {
@@ -464,7 +464,7 @@ namespace Managed_midi_0
                         ComboBox1.Text = "";
                         ComboBox1.SelectedIndex = -1;
 
-                        ReusableTimer_Type = 5;
+                        ReusableTimer_Type = ReusableTimer.USB_Disconnected_Msg;
                         Timer_OneTime.Interval = TimeSpan.FromMilliseconds(50);
                         Timer_OneTime.IsEnabled = true;
                     }
@@ -512,20 +512,20 @@ namespace Managed_midi_0
     {
       switch (ReusableTimer_Type)
       {
-        case 1:
+        case ReusableTimer.DropdownComboBox2:
           ComboBox_BinFiles.IsDropDownOpen = true;
         break;
 
-        case 2:
+        case ReusableTimer.WaitForWebData:
           MessageBox.Show("Error Not able to download file - Check Internet Connection");
           Btn_GetCode.Content = "Get Code";
         break;
 
-        case 3:
+        case ReusableTimer.WaitForMSD_Drive:
           MessageBox.Show("Error MSD Drive not Found for Reflash");
         break;
 
-        case 5:
+        case ReusableTimer.USB_Disconnected_Msg:
           MessageBox.Show("No MIDI devices connected, Please connect USB");
         break;
       }
@@ -891,7 +891,7 @@ namespace Managed_midi_0
                     if (columns.Length > 1)
                     {
                      
-                      if ((String.Compare(@"1032", columns[0].Trim()) == 0) && (String.Compare(Txt_HWVersion.Text.Trim(), columns[1].Trim()) == 0)) // product ID and Hardware versions must match
+                      if ((String.Compare(NXP.ProductID, columns[0].Trim()) == 0) && (String.Compare(Txt_HWVersion.Text.Trim(), columns[1].Trim()) == 0)) // product ID and Hardware versions must match
                       {
                         ComboBox_BinFiles.Items.Add(Path.GetFileName(columns[2].Trim()));
                       }
@@ -900,7 +900,7 @@ namespace Managed_midi_0
 
                 }
 
-                ReusableTimer_Type = 1;
+                ReusableTimer_Type = ReusableTimer.DropdownComboBox2;
                 Timer_OneTime.Interval = TimeSpan.FromMilliseconds(250.0);
                 Timer_OneTime.IsEnabled = true;
 
@@ -940,7 +940,7 @@ namespace Managed_midi_0
               wc.DownloadStringCompleted += DownloadFirmwareMapCompleted; 
               wc.DownloadStringAsync(new Uri(firmware_Map_URL));
 
-              ReusableTimer_Type = 2;
+              ReusableTimer_Type = ReusableTimer.WaitForWebData;
               Timer_OneTime.Interval = TimeSpan.FromSeconds(2.0);
               Timer_OneTime.IsEnabled = true;
             }
@@ -1114,22 +1114,22 @@ namespace Managed_midi_0
       {
         TabControl tabControl = sender as TabControl;
 
-        if (tabControl.SelectedIndex == 2)
+        if (tabControl.SelectedIndex == Tab_Selected.MidiDisplay)
         {
           Timer_Text_Update.IsEnabled = true;
-          MID_Message.TabOpen = 2;
+          MID_Message.TabOpen = Tab_Selected.MidiDisplay;
         }
         
-        else if (tabControl.SelectedIndex == 1)
+        else if (tabControl.SelectedIndex == Tab_Selected.Calibration)
         {
           Timer_Text_Update.IsEnabled = true;
-          MID_Message.TabOpen = 1;
+          MID_Message.TabOpen = Tab_Selected.Calibration;
         }
 
-        else if (tabControl.SelectedIndex == 0)
+        else if (tabControl.SelectedIndex == Tab_Selected.Reflash)
         {
           Timer_Text_Update.IsEnabled = true;
-          MID_Message.TabOpen = 0;
+          MID_Message.TabOpen = Tab_Selected.Reflash;
         }
       }
       catch (Exception ex)
@@ -1180,7 +1180,7 @@ namespace Managed_midi_0
                     {
                       chkSum = 0;
                       Requested_Data = RD.midimessage.None;
-                      Int32 product = int.Parse("1032");
+                      Int32 product = int.Parse(NXP.ProductID);
 
                       if (product == ConverttoInt(PRODUCT_ID))
                           Txt_Product.Text = "PRILARIX DUAL EXPRESSION";
@@ -1237,7 +1237,7 @@ namespace Managed_midi_0
                   Requested_Data = RD.midimessage.None;
 
                   PRODUCT_ID[5] = 0x20;
-                  Int32 product = int.Parse("1032");
+                  Int32 product = int.Parse(NXP.ProductID);
 
                   if (product == ConverttoInt(PRODUCT_ID))
                   {
