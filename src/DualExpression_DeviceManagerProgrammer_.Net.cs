@@ -512,7 +512,7 @@ namespace Managed_midi_0
     {
       switch (ReusableTimer_Type)
       {
-        case ReusableTimer.DropdownComboBox2:
+        case ReusableTimer.DropdownComboBox_BinFiles:
           ComboBox_BinFiles.IsDropDownOpen = true;
         break;
 
@@ -900,7 +900,7 @@ namespace Managed_midi_0
 
                 }
 
-                ReusableTimer_Type = ReusableTimer.DropdownComboBox2;
+                ReusableTimer_Type = ReusableTimer.DropdownComboBox_BinFiles;
                 Timer_OneTime.Interval = TimeSpan.FromMilliseconds(250.0);
                 Timer_OneTime.IsEnabled = true;
 

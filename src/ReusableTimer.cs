@@ -5,7 +5,7 @@ namespace Managed_midi_0
     /// </summary>
     public static class ReusableTimer
     {
-        public const int DropdownComboBox2 = 1;
+        public const int DropdownComboBox_BinFiles = 1;
         public const int WaitForWebData = 2;
         public const int WaitForMSD_Drive = 3;
         public const int Reflash_FactoryCal = 4;
