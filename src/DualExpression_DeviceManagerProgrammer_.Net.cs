@@ -653,8 +653,6 @@ namespace Managed_midi_0
         {
             if (MID_Message.DataChanged == true)
             {
-                uint data;
-
                 MID_Message.DataChanged = false;
 
                 if (TextBox1.LineCount > 200)
@@ -665,10 +663,8 @@ namespace Managed_midi_0
                 TextBox1.Text = string.Format("Channel {0:d2} : Control Change {1:d2} : Expression {2:d2}{3}", 1, 11, MID_Message.Data2, "\r\n") + TextBox1.Text;
                 Txt_RawValue.Text = DataByte2.ToString();
 
-                data = MID_Message.Data2; 
-
                 if (MID_Message.Data2 < 128)
-                    ProgressBar1.Value = data;
+                    ProgressBar1.Value = MID_Message.Data2;
 
             }
         }
@@ -1150,7 +1146,7 @@ namespace Managed_midi_0
       DataByte1 = e.Data[1];
       DataByte2 = e.Data[2];
       
-        this.Dispatcher.Invoke((Action)(() =>
+        this.Dispatcher.Invoke(() =>
         {
           if ((Requested_Data == RD.midimessage.ProductID) && (StatusByte == 0xB0) && (DataByte1 == 0x62))
           {
@@ -1180,9 +1176,8 @@ namespace Managed_midi_0
                     {
                       chkSum = 0;
                       Requested_Data = RD.midimessage.None;
-                      Int32 product = int.Parse(NXP.ProductID);
 
-                      if (product == ConverttoInt(PRODUCT_ID))
+                      if (int.Parse(NXP.ProductID) == ConverttoInt(PRODUCT_ID))
                           Txt_Product.Text = "PRILARIX DUAL EXPRESSION";
                       else
                           Txt_Product.Text = "PRODUCT ID " + System.Text.Encoding.Default.GetString(PRODUCT_ID).Trim();
@@ -1237,9 +1232,8 @@ namespace Managed_midi_0
                   Requested_Data = RD.midimessage.None;
 
                   PRODUCT_ID[5] = 0x20;
-                  Int32 product = int.Parse(NXP.ProductID);
 
-                  if (product == ConverttoInt(PRODUCT_ID))
+                  if (int.Parse(NXP.ProductID) == ConverttoInt(PRODUCT_ID))
                   {
                     Txt_Product.Text = "PRILARIX DUAL EXPRESSION";
 
@@ -1590,7 +1584,7 @@ namespace Managed_midi_0
                     this.Requested_Data_Counter = 0;
                 }
             }
-        }));
+        });
     }
 
 
